@@ -32,11 +32,10 @@ namespace SMath.Manager
         public string Name;
         public int ArgumentsCount;
         public string Description;
-        public FunctionSection Section;
 
         public FunctionInfo(string name, int argumentsCount, string description, FunctionSection section)
         {
-            Name = name; ArgumentsCount = argumentsCount; Description = description; Section = section;
+            Name = name; ArgumentsCount = argumentsCount; Description = description;
         }
     }
 
