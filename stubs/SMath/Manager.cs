@@ -127,12 +127,12 @@ namespace SMath.Manager
             }
             else { ParseOperand(s, ref pos, res); }
 
-            while (pos < s.Length && Operators.IndexOf(s[pos]) >= 0 && Priorities[Operators.IndexOf(s[pos])] >= minPriority)
+            int op;
+            while (pos < s.Length && (op = Operators.IndexOf(s[pos])) >= 0 && Priorities[op] >= minPriority)
             {
-                char op = s[pos++];
-                int priority = Priorities[Operators.IndexOf(op)];
-                Parse(s, ref pos, op == '^' ? priority : priority + 1, res);
-                res.Add(new Term(op.ToString(), TermType.Operator, 2));
+                pos++;
+                Parse(s, ref pos, Operators[op] == '^' ? Priorities[op] : Priorities[op] + 1, res);
+                res.Add(new Term(Operators[op].ToString(), TermType.Operator, 2));
             }
         }
 

@@ -71,14 +71,15 @@ namespace SMath.Control
         public void DrawWizard(int width, int height, Point[] points, int termIndex, int center)
         {
             DrawItem item = new DrawItem { Text = Terms[termIndex].Text, Size = new Size(width, height), Center = center };
+            int first = finishNum - points.Length;
             item.pm = new int[points.Length];
-            item.firstTerm = finish[finishNum - points.Length].firstTerm;
+            item.firstTerm = finish[first].firstTerm;
             for (int k = 0; k < points.Length; k++)
             {
-                finish[finishNum - points.Length + k].Location = points[k];
-                item.pm[k] = mem.IndexOf(finish[finishNum - points.Length + k]);
+                finish[first + k].Location = points[k];
+                item.pm[k] = mem.IndexOf(finish[first + k]);
             }
-            finish.RemoveRange(finishNum - points.Length, points.Length);
+            finish.RemoveRange(first, points.Length);
             Add(item);
         }
 
