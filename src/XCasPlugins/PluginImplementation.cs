@@ -42,7 +42,6 @@ namespace XCasPlugins
             }
 
             index = result.IndexOf("\r\n");
-            index = result.IndexOf("\r\n");
             while (index >= 0)
             {
                 result = result.Remove(index, 2);
@@ -69,7 +68,7 @@ namespace XCasPlugins
                     {
                         do
                         {
-                            bytesCount = fs.Read(answerBuffer, 0, 10240);
+                            bytesCount = fs.Read(answerBuffer, 0, answerBuffer.Length);
                             if (bytesCount > 0)
                                 answerStringBuilder.Append(Encoding.UTF8.GetChars(answerBuffer, 0, bytesCount));
                         } while (bytesCount > 0);
