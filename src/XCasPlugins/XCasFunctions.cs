@@ -128,7 +128,7 @@ namespace XCasPlugins
                 int center3 = c.finish[c.finishNum - 3].Center;
                 int height5 = Math.Max(width, width3);
                 int width5 = 0;
-                int height6 = Convert.ToInt16((width / 2) - (width / 2));
+                int height6 = (width / 2) - (width / 2);
                 int width6 = ((center3 - 3) + height / 2) + Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center) - c.finish[c.finishNum - 2].Center;
                 c.DrawWizard(width4, height4, new System.Drawing.Point[]
                 {
@@ -149,7 +149,7 @@ namespace XCasPlugins
             if (c.mem[drawIndex].Text == "xcint" && c.mem[drawIndex].pm.Length == 2)
             {
                 int startX = 5;
-                int startY = Math.Max((int)(c.mem[c.mem[drawIndex].pm[1]].Location.Y + c.mem[c.mem[drawIndex].pm[1]].Center - 12), 0) - c.mem[drawIndex].Location.Y;
+                int startY = Math.Max(c.mem[c.mem[drawIndex].pm[1]].Location.Y + c.mem[c.mem[drawIndex].pm[1]].Center - 12, 0) - c.mem[drawIndex].Location.Y;
                 c.CustomLineDrawing(e, c.curLineClr, startX + 3, startY, startX + 4, startY + 2, drawIndex);
                 c.CustomLineDrawing(e, c.curLineClr, startX + 1, startY, startX + 3, startY, drawIndex);
                 c.CustomLineDrawing(e, c.curLineClr, startX + 1, startY, startX, startY + 1, drawIndex);
@@ -161,9 +161,9 @@ namespace XCasPlugins
             }
             else if (c.mem[drawIndex].Text == "xclimit" && c.mem[drawIndex].pm.Length == 3)
             {
-                c.CustomStringDrawing(e, "lim", c.curFontClr, (int)((c.mem[c.mem[drawIndex].pm[2]].Location.X - c.mem[drawIndex].Location.X) + c.mem[c.mem[drawIndex].pm[2]].Size.Width) / 2 - (int)(e.Graphics.MeasureString("lim", c.Font).Width / 2) - 2, c.mem[drawIndex].Center - (int)(e.Graphics.MeasureString("lim", c.Font).Height / 2), drawIndex);
-                int finishY = (int)((c.mem[c.mem[drawIndex].pm[1]].Location.Y + c.mem[c.mem[drawIndex].pm[1]].Center) - c.mem[drawIndex].Location.Y);
-                int finishX = (int)(c.mem[c.mem[drawIndex].pm[1]].Location.X + c.mem[c.mem[drawIndex].pm[1]].Size.Width - c.mem[drawIndex].Location.X);
+                c.CustomStringDrawing(e, "lim", c.curFontClr, ((c.mem[c.mem[drawIndex].pm[2]].Location.X - c.mem[drawIndex].Location.X) + c.mem[c.mem[drawIndex].pm[2]].Size.Width) / 2 - (int)(e.Graphics.MeasureString("lim", c.Font).Width / 2) - 2, c.mem[drawIndex].Center - (int)(e.Graphics.MeasureString("lim", c.Font).Height / 2), drawIndex);
+                int finishY = (c.mem[c.mem[drawIndex].pm[1]].Location.Y + c.mem[c.mem[drawIndex].pm[1]].Center) - c.mem[drawIndex].Location.Y;
+                int finishX = c.mem[c.mem[drawIndex].pm[1]].Location.X + c.mem[c.mem[drawIndex].pm[1]].Size.Width - c.mem[drawIndex].Location.X;
                 c.CustomLineDrawing(e, c.curLineClr, finishX + 1, finishY, finishX + 9, finishY, drawIndex);
                 c.CustomLineDrawing(e, c.curLineClr, finishX + 6, finishY + 3, finishX + 9, finishY, drawIndex);
                 c.CustomLineDrawing(e, c.curLineClr, finishX + 6, finishY - 3, finishX + 9, finishY, drawIndex);
