@@ -106,36 +106,36 @@ namespace XCasPlugins
                 int height = c.finish[c.finishNum - 2].Size.Height - c.finish[c.finishNum - 2].Center;
                 int height2 = Math.Max(center + Math.Max(height, c.finish[c.finishNum - 1].Size.Height - c.finish[c.finishNum - 1].Center), 32);
                 int width = Convert.ToInt16(c.finish[c.finishNum - 1].Size.Width + c.finish[c.finishNum - 2].Size.Width + 11 + g.MeasureString("d", c.Font).Width);
-                int drivativePos = Math.Max(Math.Max(c.finish[c.finishNum - 1].Center, c.finish[c.finishNum - 2].Center), 16);
+                int differentialPos = Math.Max(Math.Max(c.finish[c.finishNum - 1].Center, c.finish[c.finishNum - 2].Center), 16);
                 c.DrawWizard(width, height2, new System.Drawing.Point[]{ 
-                    new System.Drawing.Point(11, drivativePos - c.finish[c.finishNum - 2].Center),
+                    new System.Drawing.Point(11, differentialPos - c.finish[c.finishNum - 2].Center),
                     new System.Drawing.Point(Convert.ToInt16(c.finish[c.finishNum - 2].Size.Width + 11 + g.MeasureString("d", c.Font).Width), 
-                        drivativePos - c.finish[c.finishNum - 1].Center)}, termIndex, drivativePos);
+                        differentialPos - c.finish[c.finishNum - 1].Center)}, termIndex, differentialPos);
             }
             else if (c.Terms[termIndex].Text == "xclimit" && c.Terms[termIndex].ChildCount == 3)
             {
                 Graphics g = Graphics.FromImage(new System.Drawing.Bitmap(1, 1));
-                int width2 = 12;
-                int height = (int)g.MeasureString("lim", c.Font).Height;
-                int width3 = (int)g.MeasureString("lim", c.Font).Width;
-                int width = (c.finish[c.finishNum - 2].Size.Width + width2) + c.finish[c.finishNum - 1].Size.Width;
-                int center = Math.Max(c.finish[c.finishNum - 3].Center, height / 2);
-                int height2 = c.finish[c.finishNum - 3].Size.Height - c.finish[c.finishNum - 3].Center;
-                int center2 = Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center);
-                int height3 = c.finish[c.finishNum - 2].Size.Height - c.finish[c.finishNum - 2].Center;
-                int height4 = center + Math.Max(height2, center2 + Math.Max(height3, c.finish[c.finishNum - 1].Size.Height - c.finish[c.finishNum - 1].Center) + height / 2 - 3);
-                int width4 = width + c.finish[c.finishNum - 3].Size.Width;
-                int center3 = c.finish[c.finishNum - 3].Center;
-                int height5 = Math.Max(width, width3);
-                int width5 = 0;
-                int height6 = (width / 2) - (width / 2);
-                int width6 = ((center3 - 3) + height / 2) + Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center) - c.finish[c.finishNum - 2].Center;
-                c.DrawWizard(width4, height4, new System.Drawing.Point[]
+                int arrowWidth = 12;
+                int limHeight = (int)g.MeasureString("lim", c.Font).Height;
+                int limWidth = (int)g.MeasureString("lim", c.Font).Width;
+                int subscriptWidth = (c.finish[c.finishNum - 2].Size.Width + arrowWidth) + c.finish[c.finishNum - 1].Size.Width;
+                int center = Math.Max(c.finish[c.finishNum - 3].Center, limHeight / 2);
+                int expressionDescent = c.finish[c.finishNum - 3].Size.Height - c.finish[c.finishNum - 3].Center;
+                int subscriptCenter = Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center);
+                int variableDescent = c.finish[c.finishNum - 2].Size.Height - c.finish[c.finishNum - 2].Center;
+                int height = center + Math.Max(expressionDescent, subscriptCenter + Math.Max(variableDescent, c.finish[c.finishNum - 1].Size.Height - c.finish[c.finishNum - 1].Center) + limHeight / 2 - 3);
+                int width = subscriptWidth + c.finish[c.finishNum - 3].Size.Width;
+                int expressionCenter = c.finish[c.finishNum - 3].Center;
+                int expressionX = Math.Max(subscriptWidth, limWidth);
+                int expressionY = 0;
+                int variableX = (subscriptWidth / 2) - (subscriptWidth / 2);
+                int variableY = ((expressionCenter - 3) + limHeight / 2) + Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center) - c.finish[c.finishNum - 2].Center;
+                c.DrawWizard(width, height, new System.Drawing.Point[]
                 {
-                    new System.Drawing.Point(height5, width5),
-                    new System.Drawing.Point(height6, width6),
-                    new System.Drawing.Point(height6 + c.finish[c.finishNum - 2].Size.Width + width2, ((center3 - 3) + height / 2) + Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center) - c.finish[c.finishNum - 1].Center)
-                }, termIndex, center3);
+                    new System.Drawing.Point(expressionX, expressionY),
+                    new System.Drawing.Point(variableX, variableY),
+                    new System.Drawing.Point(variableX + c.finish[c.finishNum - 2].Size.Width + arrowWidth, ((expressionCenter - 3) + limHeight / 2) + Math.Max(c.finish[c.finishNum - 2].Center, c.finish[c.finishNum - 1].Center) - c.finish[c.finishNum - 1].Center)
+                }, termIndex, expressionCenter);
 
             }
             else return false;
